@@ -33,7 +33,7 @@ public class BookController : MonoBehaviour
                 case SystemLanguage.Japanese: {
                     return japanesePages;
                 }
-                case SystemLanguage.ChineseTraditional: {
+                case SystemLanguage.Chinese: {
                     return chinesePages;
                 }
                 default: {

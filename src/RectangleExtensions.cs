@@ -1,0 +1,3 @@
+// PageTurn imports this namespace; nothing in it is called.
+namespace RectangleExtensions {
+}
