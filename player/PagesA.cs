@@ -69,7 +69,8 @@ public static partial class PageKit
         priv.upperLeftAnchor = Go("upperLeft", privGo.transform, 100, H - 300).transform;
         priv.lowerRightAnchor = Go("lowerRight", privGo.transform, W - 100, 300).transform;
         priv.blocker = Box(Go("blocker", privGo.transform, W / 2, H / 2, -6), W, H);
-        Button("privacy_button", privGo.transform, 360, 100, 200, 120, privGo, "Toggle", cam);
+        // In front of its own blocker (z -11..-1), so it still hides the view.
+        Button("privacy_button", privGo.transform, 360, 100, 200, 120, privGo, "Toggle", cam).transform.Translate(0, 0, -12);
         info.privacyTextView = priv;
         Finish(c);
     }

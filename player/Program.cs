@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public static class Player
@@ -52,9 +53,9 @@ public static class Player
         Frames(3);
     }
 
-    public static string FindRoot()
+    public static string FindRoot([CallerFilePath] string source = "")
     {
-        foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+        foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory(), Path.GetDirectoryName(source) })
             for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                 if (File.Exists(Path.Combine(d.FullName, "assets", "Config.xml"))) return d.FullName;
         throw new DirectoryNotFoundException("no assets/Config.xml above " + AppContext.BaseDirectory);
@@ -129,13 +130,13 @@ public static class Player
         {
             s += " year=";
             foreach (var k in g.knobs) s += k.num;
-            s += " buy=" + (g.callToAction.activeSelf ? "shown" : "hidden");
+            s += " buy=" + (g.callToAction.activeInHierarchy ? "shown" : "hidden");
         }
         foreach (SpiffyAnimationDebugger d in UnityEngine.Object.FindObjectsOfType(typeof(SpiffyAnimationDebugger)))
         {
             var a = d.GetComponent<SpiffyAnimation>();
             int hidden = 0;
-            if (a.spiffySprites != null) foreach (var sp in a.spiffySprites.Values) if (!sp.gameObject.activeSelf) hidden++;
+            if (a.spiffySprites != null) foreach (var sp in a.spiffySprites.Values) if (!sp.gameObject.activeInHierarchy) hidden++;
             s += string.Format(CultureInfo.InvariantCulture, " sequence={0} scale={1:0.##} hidden={2}",
                 a.currentSequence != null ? a.currentSequence.name : "-", a.transform.localScale.x, hidden);
         }

@@ -46,7 +46,8 @@ public static class Scenes
     {
         var cam = Cam("SplashCam", null, 0, 0, -10);
         cam.gameObject.AddComponent<SplashCam>();
-        var root = Go("SplashAnimation", null, W / 2, H / 2, 0);
+        // The logo's x is tweened to -50 around the screen centre.
+        var root = Go("SplashAnimation", Go("Center", null, SW / 2, SH / 2).transform);
         var sa = root.AddComponent<SplashAnimation>();
         sa.CuriousCenter = Sprite("CuriousCenter", root.transform, 0, 0, 300, 300).transform;
         sa.CuriousLeft = Sprite("CuriousLeft", root.transform, -250, 0, 200, 300).transform;
@@ -64,7 +65,7 @@ public static class Scenes
     static void SplashScreenScene()
     {
         Cam("Camera", null, 0, 0, -10);
-        var s = Sprite("SplashScreen", null, W / 2, H / 2, W, H);
+        var s = Sprite("SplashScreen", null, SW / 2, SH / 2, SW, SH);
         s.gameObject.AddComponent<SplashScreen>();
     }
 
@@ -88,15 +89,16 @@ public static class Scenes
         var inner = Go("pageBInnerHolder", bHolder.transform);
         var pageB = Go("pageB", inner.transform);
         Sliced("shadow", bHolder.transform, W, 60).color = new Color(0, 0, 0, 0.5f);
-        Sliced("pageBMaskMain", bHolder.transform, W, H);
-        Sliced("pageBMaskBottom", pageB.transform, W, H);
-        Sliced("pageBMaskLeft", pageB.transform, W, H);
+        var m1 = Sliced("pageBMaskMain", bHolder.transform, W, H);
+        var m2 = Sliced("pageBMaskBottom", pageB.transform, W, H);
+        var m3 = Sliced("pageBMaskLeft", pageB.transform, W, H);
         Sliced("pageBack", pageB.transform, W, H);
         Sliced("pageBorder", pageB.transform, W, H);
         var cHolder = Go("pageCMaskHolder", c.transform);
-        Sliced("pageCMaskMain", cHolder.transform, W, H);
+        var m4 = Sliced("pageCMaskMain", cHolder.transform, W, H);
         Sliced("shadow", cHolder.transform, W, 60).color = new Color(0, 0, 0, 0.5f);
-        pt.masks = new tk2dBaseSprite[0];
+        pt.masks = new tk2dBaseSprite[] { m1, m2, m3, m4 };
+        pt.maskMaterial = new Material(Shader.Find("Mask"));
         pt.turnClip = Clip("turnClip", 1f);
         SetLayer(b, "PageB"); SetLayer(c, "PageC");
 
@@ -281,11 +283,11 @@ public static class Scenes
         gate.callToAction = cta;
     }
 
-    // ---- Debugger (for --scene): page 3's character with the animation debugger attached ----
+    // ---- Debugger (for --scene): page 1's character (it has groups) with the animation debugger attached ----
     static void Debugger()
     {
         Cam("Camera", null, 0, 0, -10);
-        var character = Character(3, null);
+        var character = Character(1, null);
         character.gameObject.AddComponent<SpiffyAnimationDebugger>();
     }
 }

@@ -84,9 +84,13 @@ public class tk2dButton : MonoBehaviour
         Collider col = GetComponent<Collider>();
         Camera cam = viewCamera != null ? viewCamera : tk2dPointer.CameraFor(gameObject);
         if (col == null || !col.enabled || cam == null) return false;
-        Vector3 p = cam.ScreenPointToRay(Input.mousePosition).origin;
+        Ray ray = cam.ScreenPointToRay(Input.mousePosition);
+        Vector3 p = ray.origin;
         Bounds b = col.bounds;
-        return p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y;
+        RaycastHit hit;
+        // Not when a nearer collider the camera sees (an input blocker) covers it.
+        return p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y
+            && !Physics.Raycast(ray, out hit, b.min.z - p.z - 0.01f, cam.cullingMask);
     }
 
     void Update()
