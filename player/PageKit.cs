@@ -38,7 +38,7 @@ public static partial class PageKit
         Go("pageText", elements.transform, 80, H - 60, -1);
         c.wordPrefab = WordPrefab();
         if (n >= 1 && n <= 18) c.spiffyAnimation = Character(n, elements.transform);
-        c.voClip = Clip("voClip", 3f);
+        c.voClip = Clip("voClip", 6f); // longer than the last word timing of any page (5.2 s)
         c.interactionBounds = new Rect[0];
         return c;
     }
