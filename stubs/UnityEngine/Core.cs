@@ -15,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] internal bool destroyed;
         string objName = "";
         public virtual string name { get => objName; set => objName = value; }
-        public int GetInstanceID() => id;
 
         internal static bool Alive(Object o) => (object)o != null && !o.destroyed;
         public static implicit operator bool(Object o) => Alive(o);
