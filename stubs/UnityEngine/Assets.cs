@@ -54,11 +54,8 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        readonly byte[] data;
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
-        public TextAsset(byte[] data) { this.data = data; }
-        public string text => Encoding.UTF8.GetString(data);
-        public byte[] bytes => data;
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
     }
 
     public sealed class WWW : IWaitable

@@ -31,8 +31,7 @@ namespace UnityEngine
             playing = true; paused = false;
             Host.Print("audio", "play " + clip.name);
         }
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) return;
             shots.Add(clip.length);

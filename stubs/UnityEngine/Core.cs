@@ -6,8 +6,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public class Object
     {
         static int nextId;
@@ -103,39 +101,15 @@ namespace UnityEngine
             foreach (var ch in tr.children) ch.go.Collect(l, inactive);
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName)
         {
-            if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-                Engine.Error("SendMessage " + methodName + " has no receiver!");
+            if (!Engine.Send(this, methodName)) Engine.Error("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        public void SendMessageUpwards(string methodName)
         {
             bool any = false;
-            for (var t = tr; (object)t != null; t = t.parentT) any |= Engine.Send(t.go, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Engine.Error("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public static GameObject Find(string name)
-        {
-            if (name.Contains('/'))
-            {
-                string path = name.TrimStart('/');
-                int i = path.IndexOf('/');
-                string first = i < 0 ? path : path.Substring(0, i);
-                foreach (var g in Engine.objects)
-                    if (g.live && (object)g.tr.parentT == null && g.name == first)
-                    {
-                        var t = i < 0 ? g.tr : g.tr.Find(path.Substring(i + 1));
-                        if ((object)t != null && t.go.activeInHierarchy) return t.go;
-                    }
-                return null;
-            }
-            foreach (var g in Engine.objects) if (g.live && g.name == name && g.activeInHierarchy) return g;
-            return null;
+            for (var t = tr; (object)t != null; t = t.parentT) any |= Engine.Send(t.go, methodName);
+            if (!any) Engine.Error("SendMessage " + methodName + " has no receiver!");
         }
     }
 
@@ -174,7 +148,6 @@ namespace UnityEngine
         internal virtual void EngineAwake() { }
         internal virtual void EngineEnable() { }
         internal virtual void EngineDisable() { }
-        internal virtual void EngineDestroy() { }
         internal override void CopyEngineState(Component from) { enabledFlag = ((Behaviour)from).enabledFlag; }
     }
 
@@ -182,7 +155,7 @@ namespace UnityEngine
     {
         internal sealed class Info
         {
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable;
             public readonly Dictionary<string, MethodInfo> byName = new Dictionary<string, MethodInfo>();
         }
         static readonly Dictionary<Type, Info> infos = new Dictionary<Type, Info>();
@@ -192,8 +165,8 @@ namespace UnityEngine
             i = new Info
             {
                 Awake = FindMethod(t, "Awake", true), OnEnable = FindMethod(t, "OnEnable", true), Start = FindMethod(t, "Start", true),
-                Update = FindMethod(t, "Update", true), LateUpdate = FindMethod(t, "LateUpdate", true), FixedUpdate = FindMethod(t, "FixedUpdate", true),
-                OnGUI = FindMethod(t, "OnGUI", true), OnDisable = FindMethod(t, "OnDisable", true), OnDestroy = FindMethod(t, "OnDestroy", true)
+                Update = FindMethod(t, "Update", true), LateUpdate = FindMethod(t, "LateUpdate", true),
+                OnGUI = FindMethod(t, "OnGUI", true), OnDisable = FindMethod(t, "OnDisable", true)
             };
             return infos[t] = i;
         }
@@ -208,7 +181,7 @@ namespace UnityEngine
 
         [NonSerialized] internal Info info;
         [NonSerialized] internal bool started;
-        [NonSerialized] internal Action update, lateUpdate, onGUI, fixedUpdate;
+        [NonSerialized] internal Action update, lateUpdate, onGUI;
         [NonSerialized] internal readonly List<Coroutine> routines = new List<Coroutine>();
 
         internal void Bind()
@@ -217,7 +190,6 @@ namespace UnityEngine
             if (info.Update != null) update = (Action)info.Update.CreateDelegate(typeof(Action), this);
             if (info.LateUpdate != null) lateUpdate = (Action)info.LateUpdate.CreateDelegate(typeof(Action), this);
             if (info.OnGUI != null) onGUI = (Action)info.OnGUI.CreateDelegate(typeof(Action), this);
-            if (info.FixedUpdate != null) fixedUpdate = (Action)info.FixedUpdate.CreateDelegate(typeof(Action), this);
         }
         internal object Run(MethodInfo m, object[] args = null)
         {
@@ -230,7 +202,6 @@ namespace UnityEngine
         internal override void EngineAwake() => Run(info.Awake);
         internal override void EngineEnable() => Run(info.OnEnable);
         internal override void EngineDisable() => Run(info.OnDisable);
-        internal override void EngineDestroy() => Run(info.OnDestroy);
 
         public static void print(object message) => Debug.Log(message);
 

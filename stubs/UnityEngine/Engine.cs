@@ -125,7 +125,7 @@ namespace UnityEngine
 
         // ---- messages ----
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
-        internal static bool Send(GameObject go, string method, object value)
+        internal static bool Send(GameObject go, string method)
         {
             if (!go.live || !go.activeInHierarchy) return false;
             bool any = false;
@@ -136,7 +136,7 @@ namespace UnityEngine
                 if (!messageCache.TryGetValue(key, out var mi)) messageCache[key] = mi = MonoBehaviour.FindMethod(m.GetType(), method, false);
                 if (mi == null) continue;
                 any = true;
-                m.Run(mi, mi.GetParameters().Length == 1 ? new[] { value } : null);
+                m.Run(mi, mi.GetParameters().Length == 1 ? new object[] { null } : null);
             }
             return any;
         }
@@ -173,11 +173,7 @@ namespace UnityEngine
         }
         static void EndBehaviour(Behaviour b)
         {
-            if (b.awoken && b.go.live)
-            {
-                if (b.enabled && b.go.activeInHierarchy) b.EngineDisable();
-                b.EngineDestroy();
-            }
+            if (b.awoken && b.go.live && b.enabled && b.go.activeInHierarchy) b.EngineDisable();
             if (b is MonoBehaviour m) m.StopAllCoroutines();
         }
         static void Kill(GameObject g, bool callbacks)
@@ -269,10 +265,8 @@ namespace UnityEngine
             }
             startQueue.RemoveAll(m => m.started || m.destroyed);
             AudioSource.Advance(dt);
-            int n = behaviours.Count;
-            for (int i = 0; i < n; i++) if (behaviours[i] is MonoBehaviour m && m.fixedUpdate != null && Runnable(m)) Call(m.fixedUpdate);
             Physics.Simulate(dt);
-            n = behaviours.Count;
+            int n = behaviours.Count;
             for (int i = 0; i < n; i++) if (behaviours[i] is MonoBehaviour m && m.update != null && Runnable(m)) Call(m.update);
             n = routines.Count;
             for (int i = 0; i < n; i++)

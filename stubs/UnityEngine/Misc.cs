@@ -157,11 +157,7 @@ namespace UnityEngine
             if (loaded.TryGetValue(path, out var o) && Object.Alive(o)) return o;
             string baseName = Path.Combine(Host.AssetsRoot ?? "assets", "Resources", path);
             string name = Path.GetFileName(path);
-            o = null;
-            if (File.Exists(baseName + ".wav")) o = AudioClip.FromWav(name, File.ReadAllBytes(baseName + ".wav"));
-            else if (File.Exists(baseName + ".png")) { var t = new Texture2D(2, 2) { name = name }; t.LoadImage(File.ReadAllBytes(baseName + ".png")); o = t; }
-            else foreach (var ext in new[] { ".txt", ".xml", ".json", ".bytes" })
-                if (File.Exists(baseName + ext)) { o = new TextAsset(File.ReadAllBytes(baseName + ext)) { name = name }; break; }
+            o = File.Exists(baseName + ".wav") ? AudioClip.FromWav(name, File.ReadAllBytes(baseName + ".wav")) : null;
             if (o != null) loaded[path] = o;
             return o;
         }

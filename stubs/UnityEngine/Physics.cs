@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's physics: colliders, raycasts, trigger messages, Rigidbody integration, hinge joint settings (engine not available here).
+// Stand-in for UnityEngine's physics: colliders, raycasts, trigger enter/stay messages, Rigidbody integration, hinge joint settings (engine not available here).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -10,7 +10,7 @@ namespace UnityEngine
         public Vector3 origin;
         Vector3 dir;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Vector3 direction => dir;
     }
 
     public struct RaycastHit
@@ -160,7 +160,6 @@ namespace UnityEngine
                 }
             }
             foreach (var p in nowTouching) Notify(p, touching.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
-            foreach (var p in touching) if (!nowTouching.Contains(p) && Object.Alive(p.Item1) && Object.Alive(p.Item2)) Notify(p, "OnTriggerExit");
             (touching, nowTouching) = (nowTouching, touching);
         }
         static void Notify((Collider a, Collider b) p, string msg) { Tell(p.a, p.b, msg); Tell(p.b, p.a, msg); }

@@ -25,7 +25,6 @@ namespace UnityEngine
             get => (object)parentT == null ? lr : parentT.rotation * lr;
             set => lr = (object)parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => (object)parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
 
         public Vector3 TransformPoint(Vector3 p)
