@@ -7,8 +7,7 @@ static class Reader
 {
     public static PageController Open(int page)
     {
-        BookController book = Kit.Book();
-        Kit.Run("tap 768 524", "wait 5");
+        BookController book = Kit.Read();
         if (page == 2) Kit.Run("tap 1486 50", "wait 5");
         else if (page > 2)
         {
