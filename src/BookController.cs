@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Xml;
+using System.Globalization;
 
 using DG.Tweening;
 using Holoville.HOTween;
@@ -738,10 +739,10 @@ public class BookController : MonoBehaviour
         bookPage.nonWordChars = nonWordChars;
 
         XmlNode tallPositionFactorNode = xmlPage.SelectSingleNode("child::tallPositionFactor");
-        bookPage.tallPositionFactor = float.Parse(tallPositionFactorNode.InnerText);
+        bookPage.tallPositionFactor = float.Parse(tallPositionFactorNode.InnerText, CultureInfo.InvariantCulture);
 
         XmlNode tallScaleFactorNode = xmlPage.SelectSingleNode("child::tallScaleFactor");
-        bookPage.tallScaleFactor = float.Parse(tallScaleFactorNode.InnerText);
+        bookPage.tallScaleFactor = float.Parse(tallScaleFactorNode.InnerText, CultureInfo.InvariantCulture);
 
         XmlNode pageCopyNode;
         switch (language) {
@@ -761,7 +762,7 @@ public class BookController : MonoBehaviour
         }
 
         XmlNode voDelayNode = pageCopyNode.SelectSingleNode("child::voDelay");
-        bookPage.voDelay = float.Parse(voDelayNode.InnerText);
+        bookPage.voDelay = float.Parse(voDelayNode.InnerText, CultureInfo.InvariantCulture);
         XmlNode voTimingNode = pageCopyNode.SelectSingleNode("child::voTiming");
         string voTimings = voTimingNode.InnerText;
         if (voTimings.Length > 0) {
@@ -770,7 +771,7 @@ public class BookController : MonoBehaviour
             bookPage.voTiming = new float[numTimings];
             for (int i=0; i<numTimings; i++) {
                 string timing = timings[i];
-                bookPage.voTiming[i] = float.Parse(timing);
+                bookPage.voTiming[i] = float.Parse(timing, CultureInfo.InvariantCulture);
             }
         }
 

@@ -226,6 +226,10 @@ public class CuriousMoreApps : MonoBehaviour {
 		// requests run one after another.
 		var linkmanifestDownload = new WWW (linkmanifestURL);
 		yield return linkmanifestDownload;
+		if (!string.IsNullOrEmpty (linkmanifestDownload.error)) {
+			HideLoader ();
+			yield break;
+		}
 		
 		var linkmanifest = SimpleJSON.JSON.Parse (linkmanifestDownload.text);
 		facebookURL = linkmanifest ["facebookURL"].Value;
@@ -237,6 +241,10 @@ public class CuriousMoreApps : MonoBehaviour {
 
 		var manifestDownload = new WWW (manifestURL);
 		yield return manifestDownload;
+		if (!string.IsNullOrEmpty (manifestDownload.error)) {
+			HideLoader ();
+			yield break;
+		}
 
 		manifest = SimpleJSON.JSON.Parse (manifestDownload.text);
 		// Dictionary.Add throws if two titles share a name, which ends the coroutine before any
@@ -361,11 +369,11 @@ public class CuriousMoreApps : MonoBehaviour {
 
 		var keys = CardContent.Keys.ToList ();
 		int clickedIndex = keys.IndexOf (obj);
-		// Tapping the selected card opens its Android link; tapping any other card selects it
-		// instead.
+		// Tapping the selected card opens its store link (iOS on an iPhone, else Android); tapping
+		// any other card selects it instead.
 		if (currentCard == clickedIndex) {
 			var newCardObj = keys [currentCard];
-			Application.OpenURL (CardContent [newCardObj].androidLink);
+			Application.OpenURL (Application.platform == RuntimePlatform.IPhonePlayer ? CardContent [newCardObj].iosLink : CardContent [newCardObj].androidLink);
 		} else {
 			currentCard = clickedIndex;
 			SetNewCard ();

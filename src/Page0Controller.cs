@@ -287,6 +287,7 @@ public class Page0Controller : PageController
             // Counted on every allowed tap, even while a credit is already playing.
             numWrittenTouches++;
 			StopCoroutine("PlayVO");
+			StopCoroutine("PlayCredit");
             StartCoroutine("PlayCredit", randyClip);
         }
     }
@@ -297,6 +298,7 @@ public class Page0Controller : PageController
         {
             numMusicTouches++;
 			StopCoroutine("PlayVO");
+			StopCoroutine("PlayCredit");
             StartCoroutine("PlayCredit", daddyClip);
         }
     }

@@ -131,6 +131,7 @@ public class Page10Controller : PageController
         StopCoroutine("PlayRipples");
         rainCloud.StopRaining();
         rainCloud.ResetDrops();
+        rainSource.Stop();
         raining = false;
 
         alligatorAnimation.animatedSprite.CurrentClip.fps = 0;
@@ -367,6 +368,7 @@ public class Page10Controller : PageController
         raining = false;
         rainCloud.StopRaining();
         rainCloud.ResetDrops();       
+        rainSource.Stop();
         StopCoroutine("PlayRipples");
     }
 

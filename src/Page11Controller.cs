@@ -220,6 +220,7 @@ public class Page11Controller : PageController
             else
             {
                 swipeVector += (Vector2) position-(Vector2) previousSwipePosition;
+                previousSwipePosition = position;
 
            
                 if(Mathf.Abs(swipeVector.x) > Mathf.Abs(swipeVector.y) && swipeVector.x < swipeDistance)

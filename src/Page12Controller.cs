@@ -82,6 +82,8 @@ public class Page12Controller : PageController
 		targetPercent = 0;
 		
 		StopCoroutine("WaitForIntro");
+		StopCoroutine("OpenLid");
+		_closed = false;
 	}
 	
 	public override void PlayIntro ()

@@ -125,6 +125,8 @@ public class Page13Controller : PageController
 		
 		raining = false;
 		
+		HOTween.Kill(this);
+		soundSource.Stop();
 		targetPercent = 0;
 		
 		burnVolume = 0;

@@ -216,6 +216,7 @@ public class Page14Controller : PageController
         Vector3 inputPos = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position);
 		if (forHotSpot.Contains(inputPos))
 		{
+			HOTween.Kill(this);
 			dragging = true;
 			interacted = true;
 			startDragY = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).y;

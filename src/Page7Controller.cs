@@ -235,12 +235,10 @@ public class Page7Controller : PageController {
 			// Clean
 			sawPercent = Mathf.Clamp01(sawPercent);
 
-			float snapTime = spiffyAnimation.sequences["Sawing"].duration * sawPercent; 
-
 			if (sawPercent > 0.7f) {
 
 				// Count
-				numCheeseCuts ++;
+				if (!playedHitClip) numCheeseCuts ++;
 
 				// Play saw animation
 				SprayChunk();
@@ -260,6 +258,8 @@ public class Page7Controller : PageController {
 				// Recover speed of saw
 				sawSource.pitch = Mathf.Clamp(sawSource.pitch += 0.01f, 0.6f, 1f);
 			}
+
+			float snapTime = spiffyAnimation.sequences["Sawing"].duration * sawPercent; 
 
 			// Animate
 			spiffyAnimation.SnapToSequenceTime("Sawing", snapTime, false);

@@ -195,6 +195,7 @@ public class Page8Controller : PageController {
 		rainCloud1.ResetDrops();
 		rainCloud2.ResetDrops();
 		rainCloud3.ResetDrops();
+		rainSource.Stop();
 
 		// Flags
 		raining = false;
@@ -269,6 +270,7 @@ public class Page8Controller : PageController {
 		rainCloud1.ResetDrops();
 		rainCloud2.ResetDrops();
 		rainCloud3.ResetDrops();
+		rainSource.Stop();
 
 		// Ripples
 		StopCoroutine("PlayRipples");

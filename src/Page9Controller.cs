@@ -175,6 +175,7 @@ public class Page9Controller : PageController {
 		// Reset rain
 		rainCloud.StopRaining();
 		rainCloud.ResetDrops();
+		rainSource.Stop();
 
 		// Flags
 		raining = false;
@@ -243,6 +244,7 @@ public class Page9Controller : PageController {
 		// Clouds
 		rainCloud.StopRaining();
 		rainCloud.ResetDrops();
+		rainSource.Stop();
 
 		// Ripples
 		StopCoroutine("PlayRipples");

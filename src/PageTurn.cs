@@ -259,7 +259,7 @@ public class PageTurn : MonoBehaviour
 			
 			pageB.localPosition = new Vector3((-(1536f * (1f - percent))), pageB.localPosition.y, pageB.localPosition.z);
 			
-			pageBHolder.localPosition = new Vector3(1536f * percent, pageB.localPosition.y, pageB.localPosition.z);
+			pageBHolder.localPosition = new Vector3(1536f * percent, pageBHolder.localPosition.y, pageBHolder.localPosition.z);
 			pageBHolder.localRotation = Quaternion.Euler (new Vector3 (0f, 0f, -45f * percent));
 			pageBInnerHolder.localRotation = Quaternion.Euler (new Vector3 (0f, 0f, -45f * percent));
 			

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using System.Collections.Generic;
 using Holoville.HOTween;
 
@@ -457,11 +458,11 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 			libraryItem.name = libItemNode.Attributes["name"].Value;
 			
 			if(libItemNode.Attributes["xOffset"] != null){
-				libraryItem.xOffset = System.Single.Parse(libItemNode.Attributes["xOffset"].Value);
+				libraryItem.xOffset = System.Single.Parse(libItemNode.Attributes["xOffset"].Value, CultureInfo.InvariantCulture);
 			}
 			
 			if(libItemNode.Attributes["yOffset"] != null){
-				libraryItem.yOffset = -System.Single.Parse(libItemNode.Attributes["yOffset"].Value);
+				libraryItem.yOffset = -System.Single.Parse(libItemNode.Attributes["yOffset"].Value, CultureInfo.InvariantCulture);
 			}
 			
 			var properties = libItemNode.Attributes["properties"].Value;
@@ -546,7 +547,7 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 				XmlNode poseNode = sequencePoseNodes[counter];			
 				var poseDef = new SpiffySequencePose();
 				poseDef.poseName = poseNode.Attributes["name"].Value;
-				poseDef.time = System.Single.Parse(poseNode.Attributes["time"].Value);
+				poseDef.time = System.Single.Parse(poseNode.Attributes["time"].Value, CultureInfo.InvariantCulture);
 				
 				if(poseNode.Attributes["onComplete"] != null){
 					poseDef.onComplete = poseNode.Attributes["onComplete"].Value;

@@ -40,6 +40,7 @@ public class SpiffyAnimationDebugger : UnityEngine.MonoBehaviour {
 						int count = 0;
 						foreach(SpiffyPose pose in character.poses.Values){
 							if(UnityEngine.GUI.Button(new UnityEngine.Rect(10, 35 * (count + 2), 120, 30), pose.name)) {
+								character.SnapToPose(pose.name);
 								character.PauseSequence();
 							}
 							count++;

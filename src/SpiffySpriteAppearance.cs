@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 
 public class SpiffySpriteAppearance {
@@ -32,20 +33,20 @@ public class SpiffySpriteAppearance {
 			if (defaultAppearance.xmlNode.Attributes ["item"] != null) { itemName = defaultAppearance.xmlNode.Attributes ["item"].Value; }
 			if (defaultAppearance.xmlNode.Attributes ["name"] != null) { spriteName = defaultAppearance.xmlNode.Attributes ["name"].Value; }
 
-			if (defaultAppearance.xmlNode.Attributes ["rotation"] != null) { rotation = -float.Parse(defaultAppearance.xmlNode.Attributes ["rotation"].Value); }
-			if (defaultAppearance.xmlNode.Attributes ["x"] != null) { x = float.Parse(defaultAppearance.xmlNode.Attributes["x"].Value); }
-			if (defaultAppearance.xmlNode.Attributes ["y"] != null) { y = -float.Parse(defaultAppearance.xmlNode.Attributes["y"].Value); }
-			if (defaultAppearance.xmlNode.Attributes ["z"] != null) { z = float.Parse(defaultAppearance.xmlNode.Attributes["z"].Value); }
+			if (defaultAppearance.xmlNode.Attributes ["rotation"] != null) { rotation = -float.Parse(defaultAppearance.xmlNode.Attributes ["rotation"].Value, CultureInfo.InvariantCulture); }
+			if (defaultAppearance.xmlNode.Attributes ["x"] != null) { x = float.Parse(defaultAppearance.xmlNode.Attributes["x"].Value, CultureInfo.InvariantCulture); }
+			if (defaultAppearance.xmlNode.Attributes ["y"] != null) { y = -float.Parse(defaultAppearance.xmlNode.Attributes["y"].Value, CultureInfo.InvariantCulture); }
+			if (defaultAppearance.xmlNode.Attributes ["z"] != null) { z = float.Parse(defaultAppearance.xmlNode.Attributes["z"].Value, CultureInfo.InvariantCulture); }
 
-			if (defaultAppearance.xmlNode.Attributes ["scaleX"] != null) { scaleX = float.Parse(defaultAppearance.xmlNode.Attributes ["scaleX"].Value); }
-			if (defaultAppearance.xmlNode.Attributes ["scaleY"] != null) { scaleY = float.Parse(defaultAppearance.xmlNode.Attributes ["scaleY"].Value); }
-			if (defaultAppearance.xmlNode.Attributes ["alpha"] != null) { alpha = float.Parse(defaultAppearance.xmlNode.Attributes ["alpha"].Value); }
+			if (defaultAppearance.xmlNode.Attributes ["scaleX"] != null) { scaleX = float.Parse(defaultAppearance.xmlNode.Attributes ["scaleX"].Value, CultureInfo.InvariantCulture); }
+			if (defaultAppearance.xmlNode.Attributes ["scaleY"] != null) { scaleY = float.Parse(defaultAppearance.xmlNode.Attributes ["scaleY"].Value, CultureInfo.InvariantCulture); }
+			if (defaultAppearance.xmlNode.Attributes ["alpha"] != null) { alpha = float.Parse(defaultAppearance.xmlNode.Attributes ["alpha"].Value, CultureInfo.InvariantCulture); }
 
 			if (defaultAppearance.xmlNode.Attributes ["skewX"] != null) {
-				skewX = float.Parse(defaultAppearance.xmlNode.Attributes ["skewX"].Value);
+				skewX = float.Parse(defaultAppearance.xmlNode.Attributes ["skewX"].Value, CultureInfo.InvariantCulture);
 			}
 			if (defaultAppearance.xmlNode.Attributes ["skewY"] != null) {
-				skewY = -float.Parse(defaultAppearance.xmlNode.Attributes ["skewY"].Value);
+				skewY = -float.Parse(defaultAppearance.xmlNode.Attributes ["skewY"].Value, CultureInfo.InvariantCulture);
 			}
 			if (defaultAppearance.xmlNode.Attributes ["visible"] != null) { visible = defaultAppearance.xmlNode.Attributes ["visible"].Value == "true" ? 1 : 0; }
 
@@ -60,20 +61,20 @@ public class SpiffySpriteAppearance {
 		if (xmlNode.Attributes ["item"] != null) { itemName = xmlNode.Attributes ["item"].Value; }
 		if (xmlNode.Attributes ["name"] != null) { spriteName = xmlNode.Attributes ["name"].Value; }
 
-		if (xmlNode.Attributes ["rotation"] != null) { rotation = -float.Parse(xmlNode.Attributes ["rotation"].Value); }
-		if (xmlNode.Attributes ["x"] != null) { x = float.Parse(xmlNode.Attributes["x"].Value); }
-		if (xmlNode.Attributes ["y"] != null) { y = -float.Parse(xmlNode.Attributes["y"].Value); }
-		if (xmlNode.Attributes ["z"] != null) { z = float.Parse(xmlNode.Attributes["z"].Value); }
+		if (xmlNode.Attributes ["rotation"] != null) { rotation = -float.Parse(xmlNode.Attributes ["rotation"].Value, CultureInfo.InvariantCulture); }
+		if (xmlNode.Attributes ["x"] != null) { x = float.Parse(xmlNode.Attributes["x"].Value, CultureInfo.InvariantCulture); }
+		if (xmlNode.Attributes ["y"] != null) { y = -float.Parse(xmlNode.Attributes["y"].Value, CultureInfo.InvariantCulture); }
+		if (xmlNode.Attributes ["z"] != null) { z = float.Parse(xmlNode.Attributes["z"].Value, CultureInfo.InvariantCulture); }
 
-		if (xmlNode.Attributes ["scaleX"] != null) { scaleX = float.Parse(xmlNode.Attributes ["scaleX"].Value); }
-		if (xmlNode.Attributes ["scaleY"] != null) { scaleY = float.Parse(xmlNode.Attributes ["scaleY"].Value); }
-		if (xmlNode.Attributes ["alpha"] != null) { alpha = float.Parse(xmlNode.Attributes ["alpha"].Value); }
+		if (xmlNode.Attributes ["scaleX"] != null) { scaleX = float.Parse(xmlNode.Attributes ["scaleX"].Value, CultureInfo.InvariantCulture); }
+		if (xmlNode.Attributes ["scaleY"] != null) { scaleY = float.Parse(xmlNode.Attributes ["scaleY"].Value, CultureInfo.InvariantCulture); }
+		if (xmlNode.Attributes ["alpha"] != null) { alpha = float.Parse(xmlNode.Attributes ["alpha"].Value, CultureInfo.InvariantCulture); }
 
 		if (xmlNode.Attributes ["skewX"] != null) {
-			skewX = float.Parse(xmlNode.Attributes ["skewX"].Value);
+			skewX = float.Parse(xmlNode.Attributes ["skewX"].Value, CultureInfo.InvariantCulture);
 		}
 		if (xmlNode.Attributes ["skewY"] != null) {
-			skewY = -float.Parse(xmlNode.Attributes ["skewY"].Value);
+			skewY = -float.Parse(xmlNode.Attributes ["skewY"].Value, CultureInfo.InvariantCulture);
 		}
 		if (xmlNode.Attributes ["visible"] != null) { visible = xmlNode.Attributes ["visible"].Value == "true" ? 1 : 0; }
 

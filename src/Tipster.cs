@@ -38,7 +38,7 @@ public class Tipster : MonoBehaviour {
 		initialBubbleDimensions = bubble.dimensions;
 		gameObject.AddComponent<AudioSource>();
 		visibleTween = new TweenVar(0f, 1f, 1f, EaseType.EaseOutBack);
-		originalHitWidth = hitButton.dimensions.y;
+		originalHitWidth = hitButton.dimensions.x;
 	}
 
 	public void Update() {

@@ -47,11 +47,13 @@ public class tk2dSkewSprite : tk2dSprite
 
 	public void SetCurrentSkewPositions(SpiffySpriteAppearance appearance)
 	{
+		SetupSkewPositions();
 		SetSkewPositions(appearance, currentSkewPositions);
 	}
 
 	public void SetTargetSkewPositions(SpiffySpriteAppearance appearance)
 	{
+		SetupSkewPositions();
 		SetSkewPositions(appearance, targetSkewPositions);
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -198,6 +199,22 @@ public class BookTests
 
         Assert.Null(book.englishPages[0].voTiming);
         Assert.NotNull(book.japanesePages[19].creditsXML);
+    }
+
+    // On a device whose locale writes decimals with a comma the book and the characters read as written.
+    [Fact]
+    public void ConfigAndCharactersReadTheSameUnderACommaDecimalLocale()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var page = Reader.Open(8);
+            BookPage en = Player.Book.englishPages[1];
+            Assert.Equal((0.5f, 0.5f, 1.1f), (en.voDelay, en.voTiming[1], en.tallScaleFactor));
+            Assert.Equal(1.8f, page.spiffyAnimation.sequences["Default"].duration, 3);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Theory]

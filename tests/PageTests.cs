@@ -110,7 +110,7 @@ public class PageTests
         Kit.Run("wait 3", "drag 768 1148 768 848 2", "wait 1");
         Assert.True(Kit.Printed("[audio] play sawClip") && Kit.Printed("[audio] play hitClip") && Kit.Printed("[audio] play sawIdleClip"));
         Reader.Leave();
-        Assert.True(Reader.Reported(7, "Number of Cheese Cuts") > 0);
+        Assert.Equal(1, Reader.Reported(7, "Number of Cheese Cuts"));
     }
 
     [Fact]
@@ -148,6 +148,19 @@ public class PageTests
         Assert.True(Kit.Printed("Page 10 / Number of Drags / 2"));
     }
 
+    [Theory]
+    [InlineData(8)]
+    [InlineData(9)]
+    [InlineData(10)]
+    public void LeavingARainPageStopsItsRainSound(int index)
+    {
+        var page = Reader.Open(index);
+        System.Func<bool> raining = () => System.Array.Exists(page.GetComponentsInChildren<AudioSource>(), s => s.clip && s.clip.name == "rainClip" && s.isPlaying);
+        Assert.True(raining());
+        Reader.Leave();
+        Assert.False(raining());
+    }
+
     [Fact]
     public void Page11QuickLeftSwipeOnTheFaceBlows()
     {
@@ -171,8 +184,13 @@ public class PageTests
         int boings = Kit.Count("[audio] play boingClip");
         Kit.Run("tap 768 918", "wait 2");
         Assert.Equal(boings + 1, Kit.Count("[audio] play boingClip"));
+        Kit.Run("drag 768 1100 768 400 0.5");
         Reader.Leave();
         Assert.True(Kit.Printed("Page 12 / Number of Times Opened / 1"));
+        // Left with the lid closed and come back to: the lid opens again and drags closed.
+        Kit.Run("tap 50 1880", "wait 9", "drag 768 1100 768 400 0.5");
+        Assert.Equal(12, Player.Book.currentPageIndex);
+        Assert.Equal(3, Kit.Count("[audio] play closeClip"));
     }
 
     [Fact]

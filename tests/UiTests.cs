@@ -93,6 +93,11 @@ public class UiTests
         Assert.False(group.sprites[0].gameObject.activeInHierarchy);
         Kit.Run("tap 675 1838");
         Assert.True(group.sprites[0].gameObject.activeInHierarchy);
+
+        // A pose button shows that pose and holds it.
+        Kit.Run("tap 180 1908", "tap 180 1768", "wait 0.3");
+        var sway = character.poses["Sway"].spriteAppearances;
+        Assert.All(character.spiffySprites, s => Assert.Equal((sway[s.Key].x, sway[s.Key].rotation), (s.Value.appearance.x, s.Value.appearance.rotation)));
     }
 
     // ---- rules ----
@@ -136,6 +141,32 @@ public class UiTests
         Assert.Equal(new Color(40 / 255f, 120 / 255f, 220 / 255f), panel.BG.color, new ColorNear());
         Assert.Equal(new Color(20 / 255f, 90 / 255f, 190 / 255f), panel.FG.color, new ColorNear());
         Assert.True(Kit.Printed("[url] https://store.example/android/sea_songs"));
+    }
+
+    // Offline: the loader goes away, no card is made and Close still removes the panel.
+    [Fact]
+    public void MoreAppsOfflineHidesTheLoaderAndStillCloses()
+    {
+        Kit.Book();
+        var info = Kit.Find<InfoMenu>();
+        Host.MoreAppsRoot = System.IO.Path.Combine(Player.Root, "no-such-folder");
+        Kit.Run("tap 120 100", "wait 2");
+        var panel = Kit.Find<CuriousMoreApps>();
+        Assert.Equal(Vector3.zero, panel.Loader.transform.localScale);
+        Assert.Equal(0, panel.Content.childCount);
+        Kit.NoErrors();
+        Kit.Run("tap 1436 1948", "wait 1");
+        Assert.True(panel == null);
+        Assert.False(info.blocker.enabled);
+    }
+
+    [Fact]
+    public void MoreAppsOnAnIPhoneOpensTheIosLink()
+    {
+        Kit.Book();
+        Host.Platform = RuntimePlatform.IPhonePlayer;
+        Kit.Run("tap 120 100", "wait 2", "tap 768 1223");
+        Assert.True(Kit.Printed("[url] https://store.example/ios/counting_garden"));
     }
 
     [Theory]

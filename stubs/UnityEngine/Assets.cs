@@ -65,6 +65,7 @@ namespace UnityEngine
         readonly Task<byte[]> task;
         byte[] data;
         string err;
+        bool reported;
         Texture2D tex;
         readonly string url;
 
@@ -98,10 +99,11 @@ namespace UnityEngine
             get
             {
                 if (data == null && task != null && task.IsCompleted) data = task.Result;
-                if (err != null) { Engine.Error("WWW " + url + ": " + err); err = null; }
+                if (err != null && !reported) { Engine.Error("WWW " + url + ": " + err); reported = true; }
                 return data;
             }
         }
+        public string error => err;
         public string text => Data == null ? "" : Encoding.UTF8.GetString(Data);
         public Texture2D texture
         {
