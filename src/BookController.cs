@@ -123,17 +123,17 @@ public class BookController : MonoBehaviour
     }
 
     void AdjustForAspect () {
-        aspectRatio = ((float)pageTurn.pageACamera2D.ScreenExtents.height) / ((float)pageTurn.pageACamera2D.ScreenExtents.width);
+        aspectRatio = pageTurn.pageACamera2D.ScreenExtents.height / pageTurn.pageACamera2D.ScreenExtents.width;
         isTallAspect = aspectRatio >= 1.5;
         
         tableOfContents.AdjustForAspect(pageTurn.pageACamera2D.ScreenExtents.height);
 
         Vector3 ppos = backButton.transform.localPosition;
-        ppos.y = ((float)pageTurn.pageACamera2D.ScreenExtents.height) - 168.0f;
+        ppos.y = pageTurn.pageACamera2D.ScreenExtents.height - 168.0f;
         backButton.transform.localPosition = ppos;
         backButtonRect = new Rect(0.0f, ppos.y - 80.0f, 110.0f, 160.0f);
         ppos = tocButton.transform.localPosition;
-        ppos.y = ((float)pageTurn.pageACamera2D.ScreenExtents.height) - 318.0f;
+        ppos.y = pageTurn.pageACamera2D.ScreenExtents.height - 318.0f;
         tocButton.transform.localPosition = ppos;
         tocButtonRect = new Rect(0.0f, ppos.y - 80.0f, 110.0f, 160.0f);
         

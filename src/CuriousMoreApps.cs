@@ -475,7 +475,7 @@ public class CuriousMoreApps : MonoBehaviour {
 		// width-to-height ratio that rounds to 0.56.
 		float s9_16 = 0.5625f;
 		
-		float localRatio = (float)Screen.width / (float)Screen.height;
+		float localRatio = (float)Screen.width / Screen.height;
 		if (localRatio.ToString ("0.00") == s9_16.ToString ("0.00") ||
 		    localRatio.ToString ("0.00") == s4_3.ToString ("0.00")) {
 			return true;

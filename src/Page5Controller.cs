@@ -78,7 +78,7 @@ public class Page5Controller : PageController {
 	/// <summary>
 	/// The wing maximum movement delta.
 	/// </summary>
-	private Vector3 wingMaxDelta = (Vector2) new Vector2(-50, 100);
+	private Vector3 wingMaxDelta = new Vector2(-50, 100);
 
 	/// <summary>
 	/// The last input position.

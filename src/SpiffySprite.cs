@@ -204,8 +204,8 @@ public class SpiffySprite : MonoBehaviour {
 
 		if (this._libraryItem.tweenedProperties.Contains("scaleX") || this._libraryItem.tweenedProperties.Contains("scaleY") || onlyTweenedProperties == false) {
 			if (_sprite != null) {
-				Vector3 spritePosition = new Vector3(_libraryItem.xOffset * appearance.scaleX, _libraryItem.yOffset * appearance.scaleY, 0);;
-				Vector3 spriteScale = new Vector3(appearance.scaleX, appearance.scaleY, 1);;
+				Vector3 spritePosition = new Vector3(_libraryItem.xOffset * appearance.scaleX, _libraryItem.yOffset * appearance.scaleY, 0);
+				Vector3 spriteScale = new Vector3(appearance.scaleX, appearance.scaleY, 1);
 				if (onlyTweenedProperties == false || _sprite.transform.localPosition != spritePosition || _sprite.scale != spriteScale) {
 					_sprite.transform.localPosition = spritePosition;
 					_sprite.scale = spriteScale;
@@ -213,8 +213,8 @@ public class SpiffySprite : MonoBehaviour {
 				}
 			}
 			if (_animatedSprite != null) {
-				Vector3 spritePosition = new Vector3(_libraryItem.xOffset * appearance.scaleX, _libraryItem.yOffset * appearance.scaleY, 0);;
-				Vector3 spriteScale = new Vector3(appearance.scaleX, appearance.scaleY, 1);;
+				Vector3 spritePosition = new Vector3(_libraryItem.xOffset * appearance.scaleX, _libraryItem.yOffset * appearance.scaleY, 0);
+				Vector3 spriteScale = new Vector3(appearance.scaleX, appearance.scaleY, 1);
 				if (onlyTweenedProperties == false || _animatedSprite.transform.localPosition != spritePosition || _animatedSprite.scale != spriteScale) {
 					_animatedSprite.transform.localPosition = spritePosition;
 					_animatedSprite.scale = spriteScale;

@@ -29,7 +29,7 @@ public class tk2dSkewSprite : tk2dSprite
 
 	new static public tk2dSkewSprite AddComponent(GameObject go, tk2dSpriteCollectionData spriteCollection, int spriteId)
 	{
-		return (tk2dSkewSprite)AddComponent<tk2dSkewSprite>(go, spriteCollection, spriteId);
+		return AddComponent<tk2dSkewSprite>(go, spriteCollection, spriteId);
 	}
 
 	/// <summary>
