@@ -44,8 +44,7 @@ public class Page3Controller : PageController {
 			bottomPoint.z = 0;
 			
 			starPool = new GameObject[starPoolSize];
-			int s = starPoolSize;
-			for (int i=0; i<s; ++i) {
+			for (int i=0; i<starPoolSize; ++i) {
 				GameObject star = Instantiate(starPrefab) as GameObject;
 				star.transform.parent = spiffyAnimation.transform;
 				star.transform.localPosition = new Vector3(-100, -100, 0);

@@ -53,17 +53,15 @@ public class ParentGate : MonoBehaviour
 	{
 		// Finds current year
 		string result = string.Empty;
-		int g = knobs.Length;
-		
-		for (int i = 0; i < g; i++)
+		for (int i = 0; i < knobs.Length; i++)
 		{
 			Knob knob = this.knobs[i];
 			result += knob.num.ToString();
 		}
 		
 		// Computes age
-		int num = int.Parse(result);
-		int age = System.DateTime.Now.Year - num;
+		int birthYear = int.Parse(result);
+		int age = System.DateTime.Now.Year - birthYear;
 		
 		// Check if Age is above 18
 		callToAction.SetActive(age >= 18 && age < 100);

@@ -88,10 +88,7 @@ public class SplashAnimation : MonoBehaviour {
 
 	public void FadeOut (float animTime, float delay) {
 		foreach (var sprite in GetComponentsInChildren<tk2dSprite>()) {
-			// Copies the loop variable so each alpha tween's getter and setter capture their own
-			// sprite.
-			var x = sprite;
-			DOTween.ToAlpha (() => x.color, a => x.color = a, 0, animTime).SetEase (Ease.OutCubic).SetDelay (delay);
+			DOTween.ToAlpha (() => sprite.color, a => sprite.color = a, 0, animTime).SetEase (Ease.OutCubic).SetDelay (delay);
 		}
 		// Waits for the delay plus the fade time, so the object is removed only after every sprite
 		// reaches zero alpha.

@@ -76,10 +76,10 @@ public class Tipster : MonoBehaviour {
 
 	public void Show(bool animated) {
 		if(animated) {
-			TweenParms params2 = new TweenParms();
-			params2.Ease(EaseType.Linear);
-			params2.Prop("percentVisible", 1f);
-			HOTween.To(this, 0.5f, params2);
+			TweenParms parms = new TweenParms();
+			parms.Ease(EaseType.Linear);
+			parms.Prop("percentVisible", 1f);
+			HOTween.To(this, 0.5f, parms);
 		} else {
 			percentVisible = 1;
 		}
@@ -91,10 +91,10 @@ public class Tipster : MonoBehaviour {
 
 	public void Hide(bool animated) {
 		if(animated) {
-			TweenParms params2 = new TweenParms();
-			params2.Ease(EaseType.Linear);
-			params2.Prop("percentVisible", 0f);
-			HOTween.To(this, 0.5f, params2);
+			TweenParms parms = new TweenParms();
+			parms.Ease(EaseType.Linear);
+			parms.Prop("percentVisible", 0f);
+			HOTween.To(this, 0.5f, parms);
 		} else {
 			percentVisible = 0;
 		}
@@ -162,8 +162,6 @@ public class Tipster : MonoBehaviour {
 		}
 
 		// Revert hit button
-		Vector2 dimensionHit = hitButton.dimensions;
-		dimensionHit.x = originalHitWidth;
 		hitButton.transform.localScale = Vector3.one;
 	}
 
