@@ -270,7 +270,7 @@ public class Page10Controller : PageController
         if(dragging)
         {
             Vector3 pos = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position);
-            bool siriusFlip = (pos.y > rotationPoint.y);
+            bool abovePivot = (pos.y > rotationPoint.y);
 
             pos = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position) - rotationPoint;
             float angle = Mathf.Atan2(pos.y, pos.x) * Mathf.Rad2Deg;
@@ -282,7 +282,7 @@ public class Page10Controller : PageController
             while(angleDelta < -180)
                 angleDelta += 360;
 
-            RotateAlligator(angleDelta, siriusFlip);
+            RotateAlligator(angleDelta, abovePivot);
         }
     }
     public override void StopInput(Vector3 position)

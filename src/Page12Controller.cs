@@ -128,7 +128,7 @@ public class Page12Controller : PageController
 	public override void SetVolume (float percent)
 	{
 		if (musicSource) { musicSource.volume = percent; }
-		AudioSource[] otherSources = gameObject.GetComponentsInChildren<AudioSource>() as AudioSource[];
+		AudioSource[] otherSources = gameObject.GetComponentsInChildren<AudioSource>();
 		foreach (AudioSource source in otherSources)
 		{
 			source.volume = percent;
@@ -190,8 +190,8 @@ public class Page12Controller : PageController
 		
 		if (dragging)
 		{
-			float inputPercent = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).y;
-			float distance = inputPercent - startDragY;
+			float inputY = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).y;
+			float distance = inputY - startDragY;
 			float percent = endPercent - (distance/-600f) * endPercent;
 			_targetPercent = Mathf.Clamp01(percent);
 			

@@ -229,8 +229,8 @@ public class Page14Controller : PageController
 		base.ContinueInput (position);
 		if (dragging)
 		{
-			float inputPercent = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).y;
-			float distance = inputPercent - startDragY;
+			float inputY = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).y;
+			float distance = inputY - startDragY;
 			sequencePercent = Mathf.Clamp01(.125f + (distance/360f) * .875f);
 			UpdateAnimation();
 		}

@@ -82,15 +82,14 @@ public class Page15Controller : PageController
 			rainCloud3.Init(rainDropPrefab, 10, 0.3f, false, false, pageCamera.GetComponent<Camera>());
 			
 			wavePool = new GameObject[wavePoolSize];
-			int wavePoolSizeCached = wavePoolSize;
-			for (int i = 0; i < wavePoolSizeCached; i++)
+			for (int i = 0; i < wavePoolSize; i++)
 			{
-				GameObject tempObj = Instantiate(soundWavePrefab) as GameObject;
-				tempObj.transform.parent = spiffyAnimation.transform;
-				tempObj.transform.localPosition = new Vector3(-500.0f, -500.0f, 0.0f);
-				tempObj.SetActive(false);
+				GameObject wave = Instantiate(soundWavePrefab) as GameObject;
+				wave.transform.parent = spiffyAnimation.transform;
+				wave.transform.localPosition = new Vector3(-500.0f, -500.0f, 0.0f);
+				wave.SetActive(false);
 				
-				wavePool[i] = tempObj;
+				wavePool[i] = wave;
 			}
 		}
 		else
@@ -282,9 +281,9 @@ public class Page15Controller : PageController
 			
 			waveTime = 0f;
 			
-			float val = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).x;
+			float inputX = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).x;
 			
-			previousPercent = Mathf.Clamp01( (val - interactionBounds[0].x) / interactionBounds[0].width);
+			previousPercent = Mathf.Clamp01( (inputX - interactionBounds[0].x) / interactionBounds[0].width);
 			
 			talkingSource.Play();
 			talkingSource.loop = true;
@@ -301,9 +300,9 @@ public class Page15Controller : PageController
 		
 		if (dragging)
 		{
-			float val = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).x;
+			float inputX = pageCamera.GetComponent<Camera>().ScreenToWorldPoint(position).x;
 			
-			float percent = Mathf.Clamp01( (val - interactionBounds[0].x) / interactionBounds[0].width);
+			float percent = Mathf.Clamp01( (inputX - interactionBounds[0].x) / interactionBounds[0].width);
 			
 			float delta = percent - previousPercent;
 			float samples = talkingSource.clip.samples / talkingSource.clip.length;

@@ -78,13 +78,13 @@ public class Page16Controller : PageController
 			duckHolder.transform.position = duck.transform.position;
 			duckHolder.transform.localRotation = duck.transform.localRotation;
 			
-			GameObject offsetHolder2 = new GameObject();
-			offsetHolder2.name = "offsetHolder";
-			offsetHolder2.transform.parent = spiffyAnimation.transform;
-			offsetHolder2.transform.localPosition = Vector3.zero;
-			offsetHolder2.transform.parent = duckHolder.transform;
+			GameObject duckOffsetHolder = new GameObject();
+			duckOffsetHolder.name = "offsetHolder";
+			duckOffsetHolder.transform.parent = spiffyAnimation.transform;
+			duckOffsetHolder.transform.localPosition = Vector3.zero;
+			duckOffsetHolder.transform.parent = duckHolder.transform;
 			
-			duck.transform.parent = offsetHolder2.transform;
+			duck.transform.parent = duckOffsetHolder.transform;
 			
 			soundSource				= gameObject.AddComponent<AudioSource>();
 			

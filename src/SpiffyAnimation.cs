@@ -442,7 +442,7 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 	#region XML Parsing
 	
 	private void ParseConfig(){
-		int i;
+		int count;
 		
 		var doc = new XmlDocument();
 		doc.LoadXml(characterXML.text);
@@ -451,8 +451,8 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 		libraryItems = new Dictionary<string, SpiffyLibraryItem>();
 		XmlNodeList libItemNodes = doc.GetElementsByTagName("library")[0].ChildNodes;
 				
-		i = libItemNodes.Count;
-		for(int counter = 0; counter < i; counter++){
+		count = libItemNodes.Count;
+		for(int counter = 0; counter < count; counter++){
 			XmlNode libItemNode = libItemNodes[counter];
 			var libraryItem = new SpiffyLibraryItem();
 			libraryItem.name = libItemNode.Attributes["name"].Value;
@@ -474,7 +474,7 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 			
 			libraryItem.initialAppearance = new SpiffySpriteAppearance();
 			libraryItem.initialAppearance.Init(libItemNode, libraryItem.tweenedProperties, null);
-			libraryItem.initialAppearance.z = (float)counter * layerSpacing;
+			libraryItem.initialAppearance.z = counter * layerSpacing;
 
 			XmlNodeList frameNodes = libItemNode.ChildNodes;
 			int framesLength = frameNodes.Count;
@@ -498,8 +498,8 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 			pose.name = poseNode.Attributes["name"].Value;
 			pose.spriteAppearances = new Dictionary<string, SpiffySpriteAppearance>();
 			XmlNodeList spriteNodes = poseNode.ChildNodes;
-			i = spriteNodes.Count;
-			for(int counter = 0; counter < i; counter++){
+			count = spriteNodes.Count;
+			for(int counter = 0; counter < count; counter++){
 				XmlNode spriteNode = spriteNodes[counter];
 				
 				// Set default values for this sprite pose, using default pose as template for unset values
@@ -512,7 +512,7 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 				var appearance = new SpiffySpriteAppearance();
 				SpiffyLibraryItem li = libraryItems[spriteNode.Attributes["item"].Value];
 				appearance.Init(spriteNode, li.tweenedProperties, baseAp);
-				appearance.z = (float)counter * layerSpacing;
+				appearance.z = counter * layerSpacing;
 				pose.spriteAppearances.Add(appearance.spriteName, appearance);
 			}
 			_poses.Add(pose.name, pose);
@@ -542,8 +542,8 @@ public class SpiffyAnimation : UnityEngine.MonoBehaviour {
 			
 			sequence.sequencePoses = new List<SpiffySequencePose>();
 			XmlNodeList sequencePoseNodes = sequenceNode.ChildNodes;
-			i = sequencePoseNodes.Count;
-			for(int counter = 0; counter < i; counter++){
+			count = sequencePoseNodes.Count;
+			for(int counter = 0; counter < count; counter++){
 				XmlNode poseNode = sequencePoseNodes[counter];			
 				var poseDef = new SpiffySequencePose();
 				poseDef.poseName = poseNode.Attributes["name"].Value;

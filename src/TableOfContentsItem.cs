@@ -44,8 +44,8 @@ public class TableOfContentsItem : MonoBehaviour {
 
 	public void Setup(int pageIndex) {
 		_index   = pageIndex;
-		string s = "toc_thumb_" + _index;
-		gameObject.name = s;
-		thumb.SetSprite(s);
+		string thumbName = "toc_thumb_" + _index;
+		gameObject.name = thumbName;
+		thumb.SetSprite(thumbName);
 	}
 }

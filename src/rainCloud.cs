@@ -49,10 +49,8 @@ public class RainCloud : MonoBehaviour
 		this.squeezable = allowSqueezing;
 		this.poppable = AllowPopping;
 		this.dropPool = new RainDrop[poolSize];
-		
-		int num = poolSize;
 
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < poolSize; i++)
 		{
 			RainDrop rainDrop = Object.Instantiate(this.dropPrefab) as RainDrop;
 			rainDrop.transform.parent = base.transform.parent;
@@ -80,7 +78,7 @@ public class RainCloud : MonoBehaviour
 				for (int i = 0; i < touches.Length; i++)
 				{
 					Touch t = touches[i];
-					Vector2 touchPoint = (Vector2) pageCamera.ScreenToWorldPoint(t.position);
+					Vector2 touchPoint = pageCamera.ScreenToWorldPoint(t.position);
 					AttemptPop (touchPoint);
 				}
 			}
@@ -109,16 +107,16 @@ public class RainCloud : MonoBehaviour
 		}
 		else if (cloudSprite != null)
 		{
-			point = (Vector2) cloudSprite.transform.InverseTransformPoint(this.pageCamera.ScreenToWorldPoint(Input.mousePosition));
-			Vector2 point2 = point;
-			point2.x *= -1f;
+			point = cloudSprite.transform.InverseTransformPoint(this.pageCamera.ScreenToWorldPoint(Input.mousePosition));
+			Vector2 mirroredPoint = point;
+			mirroredPoint.x *= -1f;
 
 			if (Input.GetMouseButton(0))
 			{
 				if (poppable)
-					AttemptPop((Vector2) this.pageCamera.ScreenToWorldPoint(Input.mousePosition));
+					AttemptPop(this.pageCamera.ScreenToWorldPoint(Input.mousePosition));
 				
-				ContinueSqueezing(point, point2);
+				ContinueSqueezing(point, mirroredPoint);
 			}
 			else
 			{
@@ -134,16 +132,16 @@ public class RainCloud : MonoBehaviour
 			cloudSprite = base.gameObject.GetComponentInChildren<tk2dSprite>();
 		}
 
-		float num = Mathf.Clamp((float) (this.rate * this._rateFactor), (float) 0.001f, (float) this.rate);
+		float interval = Mathf.Clamp(this.rate * this._rateFactor, 0.001f, this.rate);
 
 		if (this.raining)
 		{
 			this.counter += Time.deltaTime;
 
-			while (this.counter >= num)
+			while (this.counter >= interval)
 			{
 				this.SpawnDrop();
-				this.counter -= num;					
+				this.counter -= interval;					
 			}
 		}
 	}
@@ -167,11 +165,11 @@ public class RainCloud : MonoBehaviour
 	{
 		if (squeezing)
 		{
-			float l2 = Mathf.Abs(pointA.x - pointB.x);
+			float squeezeDistance = Mathf.Abs(pointA.x - pointB.x);
 	
 			Vector3 localScale = base.transform.localScale;
 			
-			localScale.x = 0.3f + (l2 / this.startSqueezeDistance) * 0.7f; // squeeze horizontally only!
+			localScale.x = 0.3f + (squeezeDistance / this.startSqueezeDistance) * 0.7f; // squeeze horizontally only!
 			base.transform.localScale = localScale;
 			
 			if (!squeezed)
@@ -219,9 +217,9 @@ public class RainCloud : MonoBehaviour
 		if (cloudSprite != null)
 		{
 			RainDrop drop = this.dropPool[this.dropIndex];
-			Bounds r9 = cloudSprite.GetBounds();
-			float x = (r9.extents.x * 2f) * Random.value - r9.extents.x;
-			float y = (cloudSprite.transform.localPosition.y - r9.extents.y) + (r9.extents.y * 0.25f);
+			Bounds bounds = cloudSprite.GetBounds();
+			float x = (bounds.extents.x * 2f) * Random.value - bounds.extents.x;
+			float y = (cloudSprite.transform.localPosition.y - bounds.extents.y) + (bounds.extents.y * 0.25f);
 			Vector3 point = new Vector3(x, y, 0f);
 
 			float scale = (0.25f + (0.75f * Random.value)) * this.rainScale;
