@@ -31,7 +31,6 @@ public class tk2dAnimatedSkewSprite : tk2dSkewSprite
 
 	public void PlayFromFrame(int frame)
 	{
-		if (currentClip == null) currentClip = anim.clips[clipId];
 		playing = true;
 		SetFrame(frame);
 	}
